@@ -39,8 +39,8 @@ namespace Welvibex
       }
 
       private string[] wsURLs = new string[] {
-         "https://service.example/WSActiveDirColo/WebService.asmx",
-         "https://service-backup.example/WSActiveDirColo/WebService.asmx"
+         ConfigurationManager.AppSettings["WebServiceUrl"] ?? "https://service.example/WSActiveDirColo/WebService.asmx",
+         ConfigurationManager.AppSettings["WebServiceBackupUrl"] ?? "https://service-backup.example/WSActiveDirColo/WebService.asmx"
       };
 
 

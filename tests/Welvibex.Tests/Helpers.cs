@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Welvibex;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Welvibex.Tests
+{
+    static class Helpers
+    {
+        public const string RalretroKey = "HKEY_CURRENT_USER\\SOFTWARE\\Ralretro";
+
+        // The text of each message box that AnswerMessageBoxes closed, and the answer it gives them.
+        public static readonly List<string> Messages = new List<string>();
+        public static DialogResult Answer = DialogResult.OK;
+        private static System.Windows.Forms.Timer closer;
+
+        // Closes each message box that the code on this thread shows, as a user would.
+        public static void AnswerMessageBoxes()
+        {
+            Messages.Clear();
+            if (closer != null)
+                return;
+            closer = new System.Windows.Forms.Timer { Interval = 100 };
+            closer.Tick += (s, e) =>
+            {
+                var boxes = new List<Form>();
+                foreach (Form form in Application.OpenForms)
+                    if (form.GetType().Name == "MessageBoxForm")
+                        boxes.Add(form);
+                foreach (var box in boxes)
+                {
+                    Messages.Add((string)Field(box, "msgbox_text"));
+                    box.DialogResult = Answer;
+                }
+            };
+            closer.Start();
+        }
+
+        // Opens the login window as the program does; it then starts as the window is activated.
+        public static FormLogin OpenLogin()
+        {
+            AnswerMessageBoxes();
+            var form = new FormLogin();
+            form.Show();
+            Call(form, "OnActivated", EventArgs.Empty);
+            return form;
+        }
+
+        public static bool Pump(Func<bool> until, int seconds = 15)
+        {
+            var end = DateTime.Now.AddSeconds(seconds);
+            while (!until() && DateTime.Now < end)
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+            return until();
+        }
+
+        public static object Field(object o, string name)
+        {
+            return o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
+        }
+
+        public static object Call(object o, string name, params object[] args)
+        {
+            for (var t = o.GetType(); t != null; t = t.BaseType)
+            {
+                var m = t.GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+                if (m != null)
+                    return m.Invoke(o, args);
+            }
+            throw new MissingMethodException(name);
+        }
+
+        // Serves one file's bytes on 127.0.0.1 at each request, until disposed.
+        public static HttpListener Serve(string prefix, Func<string, byte[]> content)
+        {
+            var listener = new HttpListener();
+            listener.Prefixes.Add(prefix);
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var context = listener.GetContext();
+                        var body = content(context.Request.Url.AbsolutePath);
+                        context.Response.OutputStream.Write(body, 0, body.Length);
+                        context.Response.Close();
+                    }
+                }
+                catch (Exception)
+                {
+                }
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
+        public static Process Run(string file, string arguments)
+        {
+            return Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false, RedirectStandardOutput = true });
+        }
+
+        public static string Output(string name)
+        {
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name);
+        }
+    }
+}
