@@ -374,7 +374,7 @@ namespace Welvibex
          if (connecting)
             return;
 
-         if (curTSServer >= bestServer.Length - 1)
+         if (curTSServer >= bestServer.Length)
          {
             curTSServer = 0;
             ddServerList.SelectedIndex = 0;
@@ -516,7 +516,8 @@ namespace Welvibex
          {
             connecting = false;
             curTSServer++;
-            ddServerList.SelectedIndex = curTSServer;
+            if (curTSServer < bestServer.Length)
+               ddServerList.SelectedIndex = curTSServer;
             Connect();
          }
          else

@@ -13,7 +13,7 @@ using Welvibex.ColoWebService;
 
 namespace ColoBackend
 {
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, UseSynchronizationContext = false)]
     public class Backend : WebServiceSoap
     {
         private readonly Dictionary<string, string[]> users = new Dictionary<string, string[]>();
@@ -56,7 +56,7 @@ namespace ColoBackend
         // Stops serving and closes every session, which ends it on the client's side.
         public void Stop()
         {
-            hosts.ForEach(h => h.Abort());
+            hosts.ForEach(h => h.Close());
             listeners.ForEach(l => l.Stop());
             lock (sessions)
                 sessions.ForEach(s => s.Close());

@@ -22,6 +22,16 @@ namespace Welvibex.Tests
         public static DialogResult Answer = DialogResult.OK;
         private static System.Windows.Forms.Timer closer;
 
+        // The program's window reads its entry assembly (getVersion): the tests' own empty entry point stands in for it.
+        static Helpers()
+        {
+            AppDomain.CurrentDomain.ExecuteAssembly(typeof(Helpers).Assembly.Location);
+        }
+
+        static void Main()
+        {
+        }
+
         // Closes each message box that the code on this thread shows, as a user would.
         public static void AnswerMessageBoxes()
         {
