@@ -104,5 +104,19 @@ namespace Welvibex.Tests
             Login(OpenLogin(), "acme", "ccsales", "welcome2");
             Assert.True(Pump(() => Messages.Contains("Cannot connect to server")));
         }
+
+        [Fact]
+        public void HiddenKeysShowTheDebugViewAndForceMultiSessionAcrossRestarts()
+        {
+            var form = OpenLogin();
+            Pump(() => false, 1);
+            var keys = Run("xdotool", "windowfocus --sync " + form.Handle + " keydown ctrl key d e b u g m u l t i keyup ctrl");
+            Assert.True(Pump(() => keys.HasExited && ((Label)Field(form, "labelMulti")).Visible));
+            Assert.True(((ComboBox)Field(form, "ddServerList")).Visible);
+
+            var restarted = OpenLogin();
+            Assert.True(((ComboBox)Field(restarted, "ddServerList")).Visible);
+            Assert.True(((Label)Field(restarted, "labelMulti")).Visible);
+        }
     }
 }
