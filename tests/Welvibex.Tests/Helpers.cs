@@ -36,6 +36,7 @@ namespace Welvibex.Tests
         public static void AnswerMessageBoxes()
         {
             Messages.Clear();
+            Answer = DialogResult.OK;
             if (closer != null)
                 return;
             closer = new System.Windows.Forms.Timer { Interval = 100 };

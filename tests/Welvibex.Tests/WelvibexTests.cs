@@ -118,5 +118,31 @@ namespace Welvibex.Tests
             Assert.True(((ComboBox)Field(restarted, "ddServerList")).Visible);
             Assert.True(((Label)Field(restarted, "labelMulti")).Visible);
         }
+
+        [Fact]
+        public void UpdateIsOfferedForAnotherVersionOnlyOnceInFifteenMinutesAndOlderOnlyWhenAllowed()
+        {
+            var manifest = "";
+            var installer = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Welvibex", "installer", "jlimoclient.msi");
+            File.Delete(installer);
+            using (Serve("http://127.0.0.1:8733/", path => System.Text.Encoding.UTF8.GetBytes(path == "/manifest.json" ? manifest : "installer")))
+            {
+                var form = new FormLogin();
+                AnswerMessageBoxes();
+                Answer = DialogResult.No;
+                foreach (var version in new[] { "\"1.0.0.0\"", "\"0.9.0.0\"", "\"0.9.0.0\", allowDowngrade: true", "\"2.0.0.0\"" })
+                {
+                    manifest = "{ version: " + version + " }";
+                    Answer = version == "\"2.0.0.0\"" ? DialogResult.Yes : DialogResult.No;
+                    Call(form, "CheckInstallerUpdate");
+                }
+                Assert.Equal(new[] { "A rollback version (0.9.0.0) is available. Install now?", "A newer version (2.0.0.0) is available. Install now?" }, Messages.Take(2));
+                Assert.Equal("installer", File.ReadAllText(installer));
+
+                Messages.Clear();
+                Call(form, "CheckInstallerUpdate");
+                Assert.Empty(Messages);
+            }
+        }
     }
 }
