@@ -20,6 +20,7 @@ namespace Welvibex.Tests
         // The text of each message box that AnswerMessageBoxes closed, and the answer it gives them.
         public static readonly List<string> Messages = new List<string>();
         public static DialogResult Answer = DialogResult.OK;
+        [ThreadStatic]
         private static System.Windows.Forms.Timer closer;
 
         // The program's window reads its entry assembly (getVersion): the tests' own empty entry point stands in for it.

@@ -66,6 +66,9 @@ namespace Welvibex.Tests
             var cached = OpenLogin();
             Assert.Equal(new[] { "S1.0.1  3", "S2.0.1  5" }, ((ComboBox)Field(fetched, "ddServerList")).Items.Cast<string>());
             Assert.Equal(new[] { "S1.0.1  3", "S2.0.1  5" }, ((ComboBox)Field(cached, "ddServerList")).Items.Cast<string>());
+
+            Call(cached, "buttonCancel_Click", null, EventArgs.Empty);
+            Assert.True(cached.IsDisposed);
         }
 
         [Fact]
@@ -90,7 +93,7 @@ namespace Welvibex.Tests
         }
 
         [Fact]
-        public void UnreachableServerMovesOnToTheNextAndPastTheListCannotConnect()
+        public void UnreachableServerMovesOnToTheNextClosingLogsOffAndPastTheListCannotConnect()
         {
             StartBackend("server 127.0.0.2 4430 S0 0", "server 127.0.0.1 4431 S1 0");
             var form = OpenLogin();
@@ -98,6 +101,8 @@ namespace Welvibex.Tests
             Assert.True(Pump(() => !form.Visible));
             Assert.Contains("acme.ccsales started c:\\welvibex\\colorun\\colorun.exe app=ccsales", backendLog.ToString());
             Assert.Empty(Messages);
+            form.Close();
+            Assert.True(Pump(() => backendLog.ToString().Contains("acme.ccsales started Z:\\apps\\logoff.bat")));
 
             backend.Stop();
             StartBackend("server 127.0.0.2 4430 S0 0");
