@@ -43,6 +43,8 @@ namespace ColoBackend
                 host.AddServiceEndpoint(typeof(WebServiceSoap), new BasicHttpBinding { HostNameComparisonMode = HostNameComparisonMode.Exact }, "");
                 host.Open();
                 hosts.Add(host);
+                // Under Mono the first requests wait seconds while the host finishes starting: this one takes that wait.
+                new ChannelFactory<WebServiceSoap>(new BasicHttpBinding(), url).CreateChannel().getTSServers();
             }
             foreach (var server in servers.Where(s => s.name == "127.0.0.1" || s.name == "localhost"))
             {

@@ -1,8 +1,8 @@
 // Stand-in for the Remote Desktop ActiveX control (MSTSCLib, AxMSTSCLib), a Windows component that can't run here.
 // It holds only the members that Welvibex uses. A session is a TCP connection to Server on AdvancedSettings8.RDPPort
 // that sends the user name and password, one line each, and reads "OK" or "ERR"; ServerStartProgram sends the
-// program's command line and each "DISPLAYED" line read back is OnRemoteProgramDisplayed. The events are posted to
-// the thread that called Connect, after the call has returned, as the real control raises them.
+// program's command line and each "DISPLAYED" line read back is OnRemoteProgramDisplayed. The events are queued on
+// the window's thread, so they arrive after the call that caused them has returned, as the real control raises them.
 using System;
 using System.IO;
 using System.Net.Sockets;
@@ -92,7 +92,7 @@ namespace AxMSTSCLib
         MSTSCLib.ICameraRedirConfigCollection
     {
         private readonly MSTSCLib.AdvancedSettings advancedSettings = new MSTSCLib.AdvancedSettings();
-        private SynchronizationContext events;
+        private Control events;
         private TcpClient session;
         private string password;
 
@@ -142,7 +142,7 @@ namespace AxMSTSCLib
 
         public void Connect()
         {
-            events = SynchronizationContext.Current;
+            events = TopLevelControl;
             session = new TcpClient();
             Raise(() => OnConnecting?.Invoke(this, EventArgs.Empty));
             var client = session;
@@ -198,7 +198,14 @@ namespace AxMSTSCLib
 
         private void Raise(Action raise)
         {
-            events.Post(_ => raise(), null);
+            try
+            {
+                events.BeginInvoke(raise);
+            }
+            catch (InvalidOperationException)
+            {
+                // The window is gone: nobody is left to tell.
+            }
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Threading.Tasks;
 using ColoService.Utils.PipeUtils;
 using Xunit;
 
@@ -12,16 +13,20 @@ namespace Welvibex.Tests
             // As root the server's administrator branch can't run under Mono: the service runs as an unprivileged user.
             var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "coloservice-test")).FullName;
             File.Copy(Helpers.Output("ColoService.exe"), Path.Combine(folder, "ColoService.exe"), true);
-            var service = Helpers.Run("runuser", "-u nobody -- mono " + Path.Combine(folder, "ColoService.exe"));
+            var service = Helpers.Run("setpriv", "--reuid=nobody --regid=nogroup --clear-groups mono " + Path.Combine(folder, "ColoService.exe"));
             try
             {
                 Assert.Equal("Waiting for client connect...", service.StandardOutput.ReadLine());
-                new PipeClient().startClient("Disconnect", "coloServicePipe");
-                string line;
-                while ((line = service.StandardOutput.ReadLine()) != null && line != "Disconnect")
+                var received = Task.Run(() =>
                 {
-                }
-                Assert.Equal("Disconnect", line);
+                    string line;
+                    while ((line = service.StandardOutput.ReadLine()) != null && line != "Disconnect")
+                        System.Console.WriteLine(line);
+                    return line;
+                });
+                new PipeClient().startClient("Disconnect", "coloServicePipe");
+                Assert.True(received.Wait(10000));
+                Assert.Equal("Disconnect", received.Result);
             }
             finally
             {

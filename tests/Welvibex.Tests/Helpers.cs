@@ -24,9 +24,11 @@ namespace Welvibex.Tests
         private static System.Windows.Forms.Timer closer;
 
         // The program's window reads its entry assembly (getVersion): the tests' own empty entry point stands in for it.
+        // As in the program's Main, no synchronization context is installed.
         static Helpers()
         {
             AppDomain.CurrentDomain.ExecuteAssembly(typeof(Helpers).Assembly.Location);
+            WindowsFormsSynchronizationContext.AutoInstall = false;
         }
 
         static void Main()

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using ColoBackend;
+using System.Diagnostics;
 using Microsoft.Win32;
 using Xunit;
 using static Welvibex.Tests.Helpers;
@@ -13,28 +13,48 @@ namespace Welvibex.Tests
     {
         private const string WebService = "http://127.0.0.1:8731/WebService.asmx";
         private readonly StringWriter backendLog = new StringWriter();
-        private readonly TextWriter console = Console.Out;
-        private Backend backend;
+        private Process backend;
+
+        private string BackendLog
+        {
+            get { lock (backendLog) return backendLog.ToString(); }
+        }
 
         public WelvibexTests()
         {
             Registry.CurrentUser.DeleteSubKeyTree("Software\\Ralretro", false);
-            Console.SetOut(backendLog);
         }
 
         public void Dispose()
         {
-            backend?.Stop();
-            Console.SetOut(console);
+            StopBackend();
             foreach (var form in Application.OpenForms.Cast<Form>().ToArray())
                 form.Dispose();
         }
 
+        // Starts the stand-in back end in its own process, with the given terminal servers in place of its own.
         private void StartBackend(params string[] servers)
         {
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "colobackend-test")).FullName;
+            File.Copy(Output("ColoBackend.exe"), Path.Combine(folder, "ColoBackend.exe"), true);
             var lines = File.ReadAllLines(Output("backend.txt"));
-            backend = new Backend(servers.Length > 0 ? lines.Where(l => !l.StartsWith("server")).Concat(servers).ToArray() : lines);
-            backend.Start(new[] { WebService });
+            File.WriteAllLines(Path.Combine(folder, "backend.txt"), servers.Length > 0 ? lines.Where(l => !l.StartsWith("server")).Concat(servers) : lines);
+            backendLog.GetStringBuilder().Clear();
+            backend = Run("mono", Path.Combine(folder, "ColoBackend.exe") + " " + WebService);
+            backend.OutputDataReceived += (s, e) => { lock (backendLog) backendLog.WriteLine(e.Data); };
+            backend.BeginOutputReadLine();
+            Assert.True(Pump(() => BackendLog.Contains("Back end serving")));
+            // The test host's first call takes seconds under Mono, longer than the window waits for the server list.
+            new ColoWebService.WebServiceSoapClient().getTSServers();
+        }
+
+        private void StopBackend()
+        {
+            if (backend != null && !backend.HasExited)
+                backend.Kill();
+            backend?.WaitForExit();
+            // A connection kept alive to the stopped back end is dead: the next one, in a new process, must not get it.
+            System.Net.ServicePointManager.FindServicePoint(new Uri(WebService)).CloseConnectionGroup("");
         }
 
         private static void Login(FormLogin form, string company, string user, string password)
@@ -62,7 +82,7 @@ namespace Welvibex.Tests
             Assert.Equal(new[] { "S1.ple  0", "S2.ple  0" }, ((ComboBox)Field(builtIn, "ddServerList")).Items.Cast<string>());
             StartBackend();
             var fetched = OpenLogin();
-            backend.Stop();
+            StopBackend();
             var cached = OpenLogin();
             Assert.Equal(new[] { "S1.0.1  3", "S2.0.1  5" }, ((ComboBox)Field(fetched, "ddServerList")).Items.Cast<string>());
             Assert.Equal(new[] { "S1.0.1  3", "S2.0.1  5" }, ((ComboBox)Field(cached, "ddServerList")).Items.Cast<string>());
@@ -84,11 +104,11 @@ namespace Welvibex.Tests
                 "Unknown user or wrong password: acme.jdoe" }, Messages);
 
             Login(form, "acme", "jdoe", "welcome1");
-            Assert.True(Pump(() => !form.Visible));
-            Assert.Contains("acme.jdoe started c:\\welvibex\\colorun\\colorun.exe app=welvibex64", backendLog.ToString());
+            Assert.True(Pump(() => !form.Visible), form.progressMessage + " " + string.Join(" ", Messages) + BackendLog);
+            Assert.Contains("acme.jdoe started c:\\welvibex\\colorun\\colorun.exe app=welvibex64", BackendLog);
             Assert.Equal("acme", Registry.GetValue(RalretroKey, "company", null));
 
-            backend.Stop();
+            StopBackend();
             Assert.True(Pump(() => form.IsDisposed));
         }
 
@@ -98,13 +118,13 @@ namespace Welvibex.Tests
             StartBackend("server 127.0.0.2 4430 S0 0", "server 127.0.0.1 4431 S1 0");
             var form = OpenLogin();
             Login(form, "acme", "ccsales", "welcome2");
-            Assert.True(Pump(() => !form.Visible));
-            Assert.Contains("acme.ccsales started c:\\welvibex\\colorun\\colorun.exe app=ccsales", backendLog.ToString());
+            Assert.True(Pump(() => !form.Visible), form.progressMessage + " " + string.Join(" ", Messages) + BackendLog);
+            Assert.Contains("acme.ccsales started c:\\welvibex\\colorun\\colorun.exe app=ccsales", BackendLog);
             Assert.Empty(Messages);
             form.Close();
-            Assert.True(Pump(() => backendLog.ToString().Contains("acme.ccsales started Z:\\apps\\logoff.bat")));
+            Assert.True(Pump(() => BackendLog.Contains("acme.ccsales started Z:\\apps\\logoff.bat")));
 
-            backend.Stop();
+            StopBackend();
             StartBackend("server 127.0.0.2 4430 S0 0");
             Login(OpenLogin(), "acme", "ccsales", "welcome2");
             Assert.True(Pump(() => Messages.Contains("Cannot connect to server")));
