@@ -53,8 +53,6 @@ namespace Welvibex.Tests
             if (backend != null && !backend.HasExited)
                 backend.Kill();
             backend?.WaitForExit();
-            // A connection kept alive to the stopped back end is dead: the next one, in a new process, must not get it.
-            System.Net.ServicePointManager.FindServicePoint(new Uri(WebService)).CloseConnectionGroup("");
         }
 
         private static void Login(FormLogin form, string company, string user, string password)
