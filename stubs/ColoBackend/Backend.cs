@@ -13,14 +13,11 @@ using Welvibex.ColoWebService;
 
 namespace ColoBackend
 {
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, UseSynchronizationContext = false)]
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
     public class Backend : WebServiceSoap
     {
         private readonly Dictionary<string, string[]> users = new Dictionary<string, string[]>();
         private readonly List<BestServerEntry> servers = new List<BestServerEntry>();
-        private readonly List<ServiceHost> hosts = new List<ServiceHost>();
-        private readonly List<TcpListener> listeners = new List<TcpListener>();
-        private readonly List<TcpClient> sessions = new List<TcpClient>();
 
         public Backend(string[] lines)
         {
@@ -34,7 +31,8 @@ namespace ColoBackend
             }
         }
 
-        // Serves the web service on each URL and the terminal servers whose host is this machine.
+        // Serves the web service on each URL and the terminal servers whose host is this machine, until the process ends,
+        // which closes every session.
         public void Start(IEnumerable<string> urls)
         {
             foreach (var url in urls)
@@ -42,7 +40,6 @@ namespace ColoBackend
                 var host = new ServiceHost(this, new Uri(url));
                 host.AddServiceEndpoint(typeof(WebServiceSoap), new BasicHttpBinding { HostNameComparisonMode = HostNameComparisonMode.Exact }, "");
                 host.Open();
-                hosts.Add(host);
                 // Under Mono the first requests wait seconds while the host finishes starting: this one takes that wait.
                 new ChannelFactory<WebServiceSoap>(new BasicHttpBinding(), url).CreateChannel().getTSServers();
             }
@@ -50,18 +47,8 @@ namespace ColoBackend
             {
                 var listener = new TcpListener(IPAddress.Loopback, server.index);
                 listener.Start();
-                listeners.Add(listener);
                 new Thread(() => Accept(listener)) { IsBackground = true }.Start();
             }
-        }
-
-        // Stops serving and closes every session, which ends it on the client's side.
-        public void Stop()
-        {
-            hosts.ForEach(h => h.Close());
-            listeners.ForEach(l => l.Stop());
-            lock (sessions)
-                sessions.ForEach(s => s.Close());
         }
 
         public Response verifyUserCredentials(string userName, string password)
@@ -90,8 +77,6 @@ namespace ColoBackend
                 while (true)
                 {
                     var client = listener.AcceptTcpClient();
-                    lock (sessions)
-                        sessions.Add(client);
                     new Thread(() => Session(client)) { IsBackground = true }.Start();
                 }
             }
