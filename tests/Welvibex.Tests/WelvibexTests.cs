@@ -39,7 +39,8 @@ namespace Welvibex.Tests
             File.Copy(Output("ColoBackend.exe"), Path.Combine(folder, "ColoBackend.exe"), true);
             var lines = File.ReadAllLines(Output("backend.txt"));
             File.WriteAllLines(Path.Combine(folder, "backend.txt"), servers.Length > 0 ? lines.Where(l => !l.StartsWith("server")).Concat(servers) : lines);
-            backendLog.GetStringBuilder().Clear();
+            lock (backendLog)
+                backendLog.GetStringBuilder().Clear();
             backend = Run("mono", Path.Combine(folder, "ColoBackend.exe") + " " + WebService);
             backend.OutputDataReceived += (s, e) => { lock (backendLog) backendLog.WriteLine(e.Data); };
             backend.BeginOutputReadLine();
