@@ -72,16 +72,10 @@ namespace ColoBackend
 
         private void Accept(TcpListener listener)
         {
-            try
+            while (true)
             {
-                while (true)
-                {
-                    var client = listener.AcceptTcpClient();
-                    new Thread(() => Session(client)) { IsBackground = true }.Start();
-                }
-            }
-            catch (SocketException)
-            {
+                var client = listener.AcceptTcpClient();
+                new Thread(() => Session(client)) { IsBackground = true }.Start();
             }
         }
 

@@ -11,8 +11,7 @@ namespace Welvibex.Tests
         public void MessageSentWithPipeClientReachesTheServiceCallback()
         {
             // As root the server's administrator branch can't run under Mono: the service runs as an unprivileged user.
-            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "coloservice-test")).FullName;
-            File.Copy(Helpers.Output("ColoService.exe"), Path.Combine(folder, "ColoService.exe"), true);
+            var folder = Helpers.CopyToTemp("ColoService.exe");
             var service = Helpers.Run("setpriv", "--reuid=nobody --regid=nogroup --clear-groups mono " + Path.Combine(folder, "ColoService.exe"));
             try
             {
@@ -21,7 +20,8 @@ namespace Welvibex.Tests
                 {
                     string line;
                     while ((line = service.StandardOutput.ReadLine()) != null && line != "Disconnect")
-                        System.Console.WriteLine(line);
+                    {
+                    }
                     return line;
                 });
                 new PipeClient().startClient("Disconnect", "coloServicePipe");

@@ -129,5 +129,13 @@ namespace Welvibex.Tests
         {
             return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name);
         }
+
+        // Copies a program of the build into a folder of its own under the temp folder, where any user may run it.
+        public static string CopyToTemp(string program)
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetFileNameWithoutExtension(program) + "-test")).FullName;
+            File.Copy(Output(program), Path.Combine(folder, program), true);
+            return folder;
+        }
     }
 }

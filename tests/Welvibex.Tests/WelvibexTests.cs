@@ -35,8 +35,7 @@ namespace Welvibex.Tests
         // Starts the stand-in back end in its own process, with the given terminal servers in place of its own.
         private void StartBackend(params string[] servers)
         {
-            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "colobackend-test")).FullName;
-            File.Copy(Output("ColoBackend.exe"), Path.Combine(folder, "ColoBackend.exe"), true);
+            var folder = CopyToTemp("ColoBackend.exe");
             var lines = File.ReadAllLines(Output("backend.txt"));
             File.WriteAllLines(Path.Combine(folder, "backend.txt"), servers.Length > 0 ? lines.Where(l => !l.StartsWith("server")).Concat(servers) : lines);
             lock (backendLog)
