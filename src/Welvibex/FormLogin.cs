@@ -502,7 +502,8 @@ namespace Welvibex
          timerWelvibex.Enabled = true;
 
          UpdateProgress(GetServerName(curTSServer) + "Loading Welvibex ...");
-         userHomeFolder = "-homePath\\" + userHomeFolder;
+         if (!userHomeFolder.StartsWith("-homePath\\"))
+            userHomeFolder = "-homePath\\" + userHomeFolder;
          var application = (tbUserName.Text.ToLower()=="ccsales") ? "ccsales" : "welvibex64";
 
          rc.RemoteProgram.ServerStartProgram(@"c:\welvibex\colorun\colorun.exe", null, "", false, "app=" + application, false);

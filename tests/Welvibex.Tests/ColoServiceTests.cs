@@ -35,6 +35,24 @@ namespace Welvibex.Tests
         }
 
         [Fact]
+        public void StoppedPipeServerLetsItsProcessEnd()
+        {
+            // The tests' own entry point starts a pipe server and stops it, as an unprivileged user as above.
+            var folder = Helpers.CopyToTemp("Welvibex.Tests.exe", "ColoService.exe");
+            var process = Helpers.Run("setpriv", "--reuid=nobody --regid=nogroup --clear-groups mono " + Path.Combine(folder, "Welvibex.Tests.exe") + " stopPipe");
+            try
+            {
+                Assert.True(process.WaitForExit(10000));
+                Assert.Equal(0, process.ExitCode);
+            }
+            finally
+            {
+                if (!process.HasExited)
+                    process.Kill();
+            }
+        }
+
+        [Fact]
         public void PipeClientWithoutServerEndsInTimeout()
         {
             var output = new StringWriter();

@@ -14,7 +14,8 @@ namespace Welvibex.Tests
             using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
             {
                 archive.CreateEntry("certs/");
-                foreach (var name in new[] { "certs/ca.crt", "client.ovpn", "../outside.txt" })
+                // keys/ has no entry of its own, as is common
+                foreach (var name in new[] { "certs/ca.crt", "keys/client.key", "client.ovpn", "../outside.txt" })
                     using (var writer = new StreamWriter(archive.CreateEntry(name).Open()))
                         writer.Write(name);
             }
@@ -31,6 +32,7 @@ namespace Welvibex.Tests
 
             Assert.Equal("client.ovpn", File.ReadAllText(Path.Combine(folder, "client.ovpn")));
             Assert.Equal("certs/ca.crt", File.ReadAllText(Path.Combine(folder, "certs", "ca.crt")));
+            Assert.Equal("keys/client.key", File.ReadAllText(Path.Combine(folder, "keys", "client.key")));
             Assert.False(File.Exists(outside));
         }
     }

@@ -31,10 +31,6 @@ namespace Welvibex.Tests
             WindowsFormsSynchronizationContext.AutoInstall = false;
         }
 
-        static void Main()
-        {
-        }
-
         // Closes each message box that the code on this thread shows, as a user would.
         public static void AnswerMessageBoxes()
         {
@@ -130,12 +126,30 @@ namespace Welvibex.Tests
             return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name);
         }
 
-        // Copies a program of the build into a folder of its own under the temp folder, where any user may run it.
-        public static string CopyToTemp(string program)
+        // Copies a program of the build, and the files it needs, into a folder of its own under the temp folder, where any
+        // user may run it.
+        public static string CopyToTemp(string program, params string[] files)
         {
             var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetFileNameWithoutExtension(program) + "-test")).FullName;
             File.Copy(Output(program), Path.Combine(folder, program), true);
+            foreach (var file in files)
+                File.Copy(Output(file), Path.Combine(folder, file), true);
             return folder;
+        }
+    }
+
+    static class Program
+    {
+        // Given a pipe name, starts ColoService's pipe server on it and stops it again (see ColoServiceTests).
+        static void Main(string[] args)
+        {
+            if (args.Length == 0)
+                return;
+            var type = Type.GetType("ColoService.Utils.PipeUtils.PipeServer, ColoService");
+            var server = Activator.CreateInstance(type, true);
+            type.GetMethod("StartServer").Invoke(server, new object[] { (Action<string>)Console.WriteLine, args[0] });
+            Thread.Sleep(1000);
+            type.GetMethod("StopServer").Invoke(server, null);
         }
     }
 }

@@ -12,6 +12,7 @@ namespace ColoService.Utils.PipeUtils
         public void StartServer(Action<String> callback, String pipeName)
         {
             this.callback = callback;
+            this.pipeName = pipeName;
             serverWD = new Thread(() => StartThread(callback, pipeName));
             serverWD.Start();
         }
@@ -19,6 +20,21 @@ namespace ColoService.Utils.PipeUtils
         public void StopServer()
         {
             serverWD.Abort();
+            serverWD.Join();
+            // Connect to each server thread still waiting for a client, so that it closes its pipe and ends.
+            for (int i = 0; i < numThreads; i++)
+            {
+                using (var client = new NamedPipeClientStream(".", pipeName))
+                {
+                    try
+                    {
+                        client.Connect(250);
+                    }
+                    catch (TimeoutException)
+                    {
+                    }
+                }
+            }
         }
 
         private static void StartThread(Action<String> callback, String pipeName)
@@ -99,7 +115,10 @@ namespace ColoService.Utils.PipeUtils
                 {
                     Console.WriteLine("ERROR: {0}", e.Message);
                 }
-                pipeServer.Close();
+                finally
+                {
+                    pipeServer.Close();
+                }
             }
             catch (Exception e)
             {
@@ -109,6 +128,7 @@ namespace ColoService.Utils.PipeUtils
 
         private Action<String> callback;
         private Thread serverWD;
+        private String pipeName;
         private static int numThreads = 4;
     }
 }

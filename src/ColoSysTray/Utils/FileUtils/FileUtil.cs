@@ -49,6 +49,7 @@ namespace ColoSysTray.Utils.FileUtils
                         Directory.CreateDirectory(Path.GetDirectoryName(destFile));
                         continue;
                     }
+                    Directory.CreateDirectory(Path.GetDirectoryName(destFile));
                     entry.ExtractToFile(destFile, true);
                 }
 
