@@ -7,12 +7,14 @@ namespace Welvibex.Tests
 {
     public class ColoServiceTests
     {
+        // As root the server's administrator branch can't run under Mono: the server runs as an unprivileged user.
+        private const string MonoAsNobody = "--reuid=nobody --regid=nogroup --clear-groups mono ";
+
         [Fact]
         public void MessageSentWithPipeClientReachesTheServiceCallback()
         {
-            // As root the server's administrator branch can't run under Mono: the service runs as an unprivileged user.
             var folder = Helpers.CopyToTemp("ColoService.exe");
-            var service = Helpers.Run("setpriv", "--reuid=nobody --regid=nogroup --clear-groups mono " + Path.Combine(folder, "ColoService.exe"));
+            var service = Helpers.Run("setpriv", MonoAsNobody + Path.Combine(folder, "ColoService.exe"));
             try
             {
                 Assert.Equal("Waiting for client connect...", service.StandardOutput.ReadLine());
@@ -37,9 +39,9 @@ namespace Welvibex.Tests
         [Fact]
         public void StoppedPipeServerLetsItsProcessEnd()
         {
-            // The tests' own entry point starts a pipe server and stops it, as an unprivileged user as above.
+            // The tests' own entry point starts a pipe server and stops it.
             var folder = Helpers.CopyToTemp("Welvibex.Tests.exe", "ColoService.exe");
-            var process = Helpers.Run("setpriv", "--reuid=nobody --regid=nogroup --clear-groups mono " + Path.Combine(folder, "Welvibex.Tests.exe") + " stopPipe");
+            var process = Helpers.Run("setpriv", MonoAsNobody + Path.Combine(folder, "Welvibex.Tests.exe") + " stopPipe");
             try
             {
                 Assert.True(process.WaitForExit(10000));

@@ -141,6 +141,7 @@ namespace Welvibex.Tests
     static class Program
     {
         // Given a pipe name, starts ColoService's pipe server on it and stops it again (see ColoServiceTests).
+        // It calls through reflection, not Helpers.Call: Helpers' static constructor needs a display.
         static void Main(string[] args)
         {
             if (args.Length == 0)

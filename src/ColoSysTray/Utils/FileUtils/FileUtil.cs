@@ -43,13 +43,12 @@ namespace ColoSysTray.Utils.FileUtils
                     {
                         continue;
                     }
+                    Directory.CreateDirectory(Path.GetDirectoryName(destFile));
                     if (entry.Name == "")
                     {
                         //Assuming Empty for Directory
-                        Directory.CreateDirectory(Path.GetDirectoryName(destFile));
                         continue;
                     }
-                    Directory.CreateDirectory(Path.GetDirectoryName(destFile));
                     entry.ExtractToFile(destFile, true);
                 }
 
