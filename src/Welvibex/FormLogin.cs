@@ -123,8 +123,7 @@ namespace Welvibex
          {  
             if (bestServer == null)
                bestServer = new BestServerEntry[0];
-            var d = Newtonsoft.Json.JsonConvert.DeserializeObject(bsJson, bestServer.GetType());
-            bestServer = (BestServerEntry[])d;
+            bestServer = (BestServerEntry[])Newtonsoft.Json.JsonConvert.DeserializeObject(bsJson, bestServer.GetType());
          }
          catch (Exception e)
          {
@@ -203,8 +202,7 @@ namespace Welvibex
 
       string GetServerName(int i)
       {
-         string s = bestServer[i].serverName + " ";
-         return s;
+         return bestServer[i].serverName + " ";
       }
       private void buttonOK_Click(object sender, EventArgs e)
       {
@@ -553,7 +551,6 @@ namespace Welvibex
          showProgress(true);
          UpdateProgress("Initializing...");
          Application.DoEvents();
-         var wsc = new WebServiceSoapClient();
          serverUrl = new StringCollection();
          serverBackupUrl = new StringCollection();
          serverPort = new StringCollection();
@@ -564,8 +561,6 @@ namespace Welvibex
             tbCompany.Text = (string)Registry.GetValue(ralretroRegKey, "company", "");
             tbUserName.Text = (string)Registry.GetValue(ralretroRegKey, "username", "");
             cbMultiMon.Checked = (string)Registry.GetValue(ralretroRegKey, "multimon", "yes") == "yes";
-            var rnd = new Random();
-
          }
 
          Debug((string)Registry.GetValue(ralretroRegKey, "ddServerList", "no") == "yes");

@@ -59,7 +59,7 @@ namespace ColoSysTray.Utils.FileUtils
                     {
                         ovpnFile = Path.GetFileName(fname);
                     }
-                };
+                }
             }
 
             return ovpnFile;
