@@ -44,7 +44,7 @@ namespace Welvibex
       };
 
 
-      const int MAX_MULTI_SESSION_ALLOWD = 3;
+      const int MAX_MULTI_SESSION_ALLOWED = 3;
 
       public static bool multiSession = false;
       private bool forceMultiSession = false;
@@ -149,7 +149,7 @@ namespace Welvibex
 
       void killPrevInstance()
       {
-         int allowed = multiSession ? MAX_MULTI_SESSION_ALLOWD : 1;
+         int allowed = multiSession ? MAX_MULTI_SESSION_ALLOWED : 1;
          Process current = Process.GetCurrentProcess();
          int currId = current.Id;
          int currentSessionId = current.SessionId;
@@ -173,11 +173,11 @@ namespace Welvibex
       string getVersion()
       {
          string product = Assembly.GetEntryAssembly().GetName().Name;
-         string fileVerion = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion;
+         string fileVersion = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion;
 
-         if (!string.IsNullOrWhiteSpace(fileVerion))
+         if (!string.IsNullOrWhiteSpace(fileVersion))
          {
-            return string.Format("{0} {1}", product, fileVerion);
+            return string.Format("{0} {1}", product, fileVersion);
          }
 
          // old way using assembly version info
@@ -237,13 +237,13 @@ namespace Welvibex
          wsc.Endpoint.Address = new System.ServiceModel.EndpointAddress(wsURLs[0]);
          wsc.InnerChannel.OperationTimeout = new TimeSpan(0, 0, 5);
          Response response = null;
-         bool secceed = false;
+         bool succeeded = false;
          try
          {
             try
             {
                response = wsc.verifyUserCredentials(tbCompany.Text + "." + tbUserName.Text, tbPass.Text);
-               secceed = response.Sucsess;
+               succeeded = response.Sucsess;
             }
             catch (Exception e1)
             {
@@ -252,15 +252,15 @@ namespace Welvibex
                   wsc = new WebServiceSoapClient();
                   wsc.Endpoint.Address = new System.ServiceModel.EndpointAddress(wsURLs[1]);
                   response = wsc.verifyUserCredentials(tbCompany.Text + "." + tbUserName.Text, tbPass.Text);
-                  secceed = response.Sucsess;
+                  succeeded = response.Sucsess;
                }
                catch (Exception e2)
                {
-                  secceed = true;
+                  succeeded = true;
                }
             }
 
-            if (!secceed)
+            if (!succeeded)
             {
                showProgress(false);
                MessageBox.Show(response.Errors[0], "", MessageBoxButtons.OK, MessageBoxIcon.Warning);
